@@ -237,8 +237,8 @@ public class LemPered : NetworkBehaviour
                     playerLem.SavePlayerStats();
 
                     // Сбрасываем сетевое состояние
-                    playerLem.NetworkIsGouGame = false;
-                    playerLem.NetworkLem = false;
+                    playerLem.IsGouGame = false;
+                    playerLem.Lem = false;
                     playerLem.isGameActive = false;
 
                     // Отправляем RPC для телепортации и полного сброса на клиенте
@@ -387,8 +387,8 @@ public class LemPered : NetworkBehaviour
 
         if (sender != null && target != null && sender.Lem)
         {
-            sender.NetworkLem = false;
-            target.NetworkLem = true;
+            sender.Lem = false;
+            target.Lem = true;
             target.lastReceivedTime = Time.time;
         }
     }
