@@ -146,7 +146,7 @@ public class PickUpSystem : NetworkBehaviour
         {
             if (playerStats.money >= price.MoneyPrice)
             {
-                playerStats.SubtractMoney(price.MoneyPrice);
+                if (!isServer) playerStats.SubtractMoney(price.MoneyPrice); // на хосте цену списывает CmdPickUpItem
                 CmdPickUpItem(itemToPick);
             }
             else

@@ -11,7 +11,8 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        public static int frameCount { get; internal set; }
+        public static float time => frameCount / 60f;
         public static float deltaTime => 1f / 60f;
         public static float fixedDeltaTime => 1f / 60f;
     }

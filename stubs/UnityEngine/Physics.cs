@@ -115,6 +115,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = ~0;
 
+        // The project's physics setting: queries pass through triggers.
+        public static bool queriesHitTriggers = false;
+
         static HashSet<(Collider, Collider)> triggerPairs = new HashSet<(Collider, Collider)>();
 
         internal static void Reset() => triggerPairs = new HashSet<(Collider, Collider)>();
@@ -122,7 +125,7 @@ namespace UnityEngine
         static List<Collider> Colliders() =>
             Engine.SceneObjects().SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Live).ToList();
 
-        static bool InLayers(Collider c, int mask) => (mask & (1 << c.gameObject.layer)) != 0;
+        static bool InLayers(Collider c, int mask) => (mask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(origin, direction, out _, maxDistance, layerMask);
