@@ -53,7 +53,7 @@ public class LemPered : NetworkBehaviour
     private string statsSavePath;
     private Coroutine timerUpdateCoroutine;
 
-    private void Awake()
+    public override void OnStartServer()
     {
         statsSavePath = Application.persistentDataPath + $"/playerStats_{netId}.dat";
         LoadPlayerStats();

@@ -78,6 +78,10 @@ public class HostConsole : NetworkBehaviour
             case "help":
                 ShowHelp();
                 break;
+
+            case "lem":
+                HandleLemCommand(parts);
+                break;
                 
             default:
                 AddOutput("Unknown command. Type 'help' for commands list");
@@ -118,6 +122,40 @@ public class HostConsole : NetworkBehaviour
         {
             AddOutput($"Searching for player: {target}");
             CmdTeleportPlayer(target, position);
+        }
+    }
+
+    void HandleLemCommand(string[] parts)
+    {
+        if (parts.Length < 2 || !float.TryParse(parts[1], out float duration))
+        {
+            AddOutput("Usage: lem [seconds]");
+            return;
+        }
+
+        AddOutput($"Starting Lem game for {duration} seconds");
+        CmdStartLemGame(duration);
+    }
+
+    [Command]
+    void CmdStartLemGame(float duration)
+    {
+        var players = NetworkServer.connections.Values
+            .Where(c => c.identity != null)
+            .Select(c => c.identity.GetComponent<LemPered>())
+            .Where(l => l != null)
+            .ToList();
+
+        if (players.Count == 0) return;
+
+        // Случайный игрок становится Лемом
+        LemPered lem = players[Random.Range(0, players.Count)];
+
+        foreach (var player in players)
+        {
+            player.IsGouGame = true;
+            player.Lem = player == lem;
+            player.RpcStartGame(duration);
         }
     }
 
@@ -196,6 +234,7 @@ public class HostConsole : NetworkBehaviour
         sb.AppendLine("Available commands:");
         sb.AppendLine("- tp [all|nickname] [x y z] - телепортировать игрока(ов)");
         sb.AppendLine("- players - показать список игроков онлайн");
+        sb.AppendLine("- lem [seconds] - начать игру в Лема");
         sb.AppendLine("- help - показать это сообщение");
         AddOutput(sb.ToString());
     }
