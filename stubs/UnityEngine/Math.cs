@@ -244,7 +244,7 @@ namespace UnityEngine
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
-        public static float Ceil(float v) => (float)Math.Ceiling(v);
+        public static float Ceil(float v) => (float)Math.Ceiling(v) + 0f;
         public static int FloorToInt(float v) => (int)Math.Floor(v);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;

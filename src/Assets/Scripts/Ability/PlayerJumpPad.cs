@@ -80,6 +80,7 @@ public class PlayerJumpPad : NetworkBehaviour
         // Использование способности
         if (Input.GetKeyDown(abilityKey) && currentCharges > 0)
         {
+            if (currentCharges == maxCharges) restoreTimer = chargeRestoreTime; // отсчёт начинается с первого потраченного заряда
             CmdUseCharge(); // Используем заряд на сервере
         }
 
