@@ -45,7 +45,7 @@ public class ItemTests
         var play = new Play().Hosted().Lines("wait 0.6 A", "wait 0.2 W", "E", "");
         GameObject box = play.Scene.Players.First().GetComponent<PickUpSystem>().slotTransform.GetChild(0).gameObject;
         Assert.Equal("Box", box.name);
-        Assert.Equal(new Vector3(0f, 90f, 0f), box.transform.localRotation.eulerAngles);
+        Assert.True(box.transform.localRotation * Vector3.forward == Vector3.right);
         Assert.True(box.GetComponent<Rigidbody>().isKinematic);
         Assert.False(box.GetComponent<Collider>().enabled);
 

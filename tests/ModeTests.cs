@@ -139,7 +139,7 @@ public class ModeTests
         Assert.Equal(new[] { false, true, false }, hideObject.transform.Cast<Transform>().Select(t => t.gameObject.activeSelf));
 
         play.Lines("Tab", "MouseX=30");
-        Assert.InRange(play.Host.GetComponentInChildren<Camera>().transform.localRotation.eulerAngles.y, 29.9f, 30.1f);
+        Assert.InRange(play.Host.GetComponentInChildren<Camera>().transform.forward.x, 0.49f, 0.51f);
         Assert.Equal(Vector3.forward, play.Host.transform.forward);
     }
 }

@@ -31,8 +31,9 @@ namespace TMPro
 
         public string text = "";
         public SubmitEvent onEndEdit = new SubmitEvent();
-        [System.NonSerialized] public bool isFocused;
 
-        public void ActivateInputField() => isFocused = true;
+        public void ActivateInputField()
+        {
+        }
     }
 }

@@ -22,9 +22,7 @@ namespace UnityEngine
         None,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Space, Tab, Return, Escape, Backspace, LeftShift, RightShift, LeftControl, LeftAlt,
-        UpArrow, DownArrow, LeftArrow, RightArrow,
-        Mouse0, Mouse1, Mouse2
+        Space, Tab, LeftShift, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0, Mouse1
     }
 
     public static class Input
@@ -106,7 +104,6 @@ namespace UnityEngine
         [NonSerialized] readonly Vector3[] positions = new Vector3[2];
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class AudioClip : Object
@@ -143,8 +140,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor
@@ -158,7 +154,6 @@ namespace UnityEngine
         public static Action<string> output = Console.WriteLine;
 
         public static void Log(object message) => output($"{message}");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => output($"Warning: {message}");
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => output($"Error: {message}");

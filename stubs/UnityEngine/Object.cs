@@ -156,7 +156,6 @@ namespace UnityEngine
         public string tag { get => owner.tag; set => owner.tag = value; }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
@@ -180,8 +179,6 @@ namespace UnityEngine
                 if (owner != null) Engine.Refresh(owner);
             }
         }
-
-        public bool isActiveAndEnabled => isEnabled && owner.activeInHierarchy;
     }
 
     public class Coroutine
@@ -233,11 +230,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
@@ -258,7 +251,6 @@ namespace UnityEngine
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
 
-        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -290,8 +282,6 @@ namespace UnityEngine
         }
 
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 

@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum ForceMode
     {
         Force,
-        Acceleration,
         Impulse,
         VelocityChange
     }
@@ -50,35 +49,24 @@ namespace UnityEngine
     {
         public Collider collider;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
         public Vector3 angularVelocity;
-        public float mass = 1f;
         public bool isKinematic;
         public bool useGravity = true;
         public bool detectCollisions = true;
         public bool freezeRotation;
         [NonSerialized] internal HashSet<Collider> contacts = new HashSet<Collider>();
-
-        public Vector3 position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
 
         public Quaternion rotation
         {
@@ -92,13 +80,10 @@ namespace UnityEngine
             switch (mode)
             {
                 case ForceMode.Force:
-                    velocity += force / mass * Time.fixedDeltaTime;
-                    break;
-                case ForceMode.Acceleration:
                     velocity += force * Time.fixedDeltaTime;
                     break;
                 case ForceMode.Impulse:
-                    velocity += force / mass;
+                    velocity += force;
                     break;
                 default:
                     velocity += force;
@@ -113,7 +98,6 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
 
         // The project's physics setting: queries pass through triggers.
         public static bool queriesHitTriggers = false;
@@ -141,21 +125,20 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Colliders().Where(c => InLayers(c, layerMask) && !c.Contains(origin)))
             {
-                if (RayBox(origin, dir, c.Min, c.Max, out float t, out Vector3 normal) && t <= best)
+                if (RayBox(origin, dir, c.Min, c.Max, out float t) && t <= best)
                 {
                     best = t;
                     found = true;
-                    hitInfo = new RaycastHit { point = origin + dir * t, normal = normal, distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = origin + dir * t, distance = t, collider = c };
                 }
             }
             return found;
         }
 
-        static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t, out Vector3 normal)
+        static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t)
         {
             float near = 0f, far = float.MaxValue;
             t = 0f;
-            normal = Vector3.zero;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-8f)
@@ -165,12 +148,7 @@ namespace UnityEngine
                 }
                 float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > near)
-                {
-                    near = t1;
-                    normal = Vector3.zero;
-                    normal[i] = -Math.Sign(d[i]);
-                }
+                near = Math.Max(near, t1);
                 far = Math.Min(far, t2);
                 if (near > far) return false;
             }
@@ -178,8 +156,8 @@ namespace UnityEngine
             return true;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
-            Colliders().Where(c => InLayers(c, layerMask) && Vector3.Distance(c.ClosestPoint(position), position) <= radius).ToArray();
+        public static Collider[] OverlapSphere(Vector3 position, float radius) =>
+            Colliders().Where(c => InLayers(c, ~0) && Vector3.Distance(c.ClosestPoint(position), position) <= radius).ToArray();
 
         // One fixed step: bodies move and rest on colliders, then trigger and collision messages are sent.
         internal static void Step()
