@@ -220,7 +220,7 @@ namespace UnityEngine
                         {
                             depth = d;
                             axis = i;
-                            sign = up < down || (up == down && rb.GetHashCode() > other.GetHashCode()) ? 1f : -1f;
+                            sign = up < down || (up == down && string.CompareOrdinal(rb.name, other.name) > 0) ? 1f : -1f;
                         }
                     }
                     Vector3 push = Vector3.zero;
