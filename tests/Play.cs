@@ -40,16 +40,7 @@ public class Play
     public string Text(string name) => Find<TMPro.TMP_Text>(name).text;
 
     // Reads a field as the inspector shows it, private ones too.
-    public static T Field<T>(object target, string name)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
-                | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new System.ArgumentException(name);
-    }
+    public static T Field<T>(object target, string name) => (T)GameScene.FieldOf(target, name).GetValue(target);
 
     public bool Printed(string text) => output.Any(l => l.Contains(text));
 }
