@@ -71,11 +71,12 @@ public class PlayerTests
     [Fact]
     public void MoneyIsKeptBetweenStarts()
     {
-        var first = new Play().Hosted().Lines("wait 0.2 W", "E");
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("goida").FullName, "save");
+        var first = new Play(folder).Hosted("").Lines("wait 0.2 W", "E");
         Assert.Equal("VHS: 10", first.Text("moneyText"));
         first.Lines("quit");
 
-        var second = new Play(first.folder).Hosted();
+        var second = new Play(folder).Hosted("");
         Assert.Equal("VHS: 10", second.Text("moneyText"));
     }
 

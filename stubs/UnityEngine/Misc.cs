@@ -162,7 +162,19 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoidaGame");
+        static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GoidaGame");
+
+        // Unity makes this folder exist before any script runs.
+        public static string persistentDataPath
+        {
+            get
+            {
+                Directory.CreateDirectory(dataPath);
+                return dataPath;
+            }
+            set => dataPath = value;
+        }
+
         public static bool isPlaying => Engine.isRunning;
 
         public static void Quit() => Engine.RequestQuit();
@@ -188,7 +200,6 @@ namespace UnityEngine
 
         public static void Save()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         }
     }
