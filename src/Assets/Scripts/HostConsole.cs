@@ -140,16 +140,11 @@ public class HostConsole : NetworkBehaviour
     [Command]
     void CmdStartLemGame(float duration)
     {
-        var players = NetworkServer.connections.Values
-            .Where(c => c.identity != null)
-            .Select(c => c.identity.GetComponent<LemPered>())
-            .Where(l => l != null)
-            .ToList();
-
-        if (players.Count == 0) return;
+        var players = FindObjectsOfType<LemPered>();
+        if (players.Length == 0) return;
 
         // Случайный игрок становится Лемом
-        LemPered lem = players[Random.Range(0, players.Count)];
+        LemPered lem = players[Random.Range(0, players.Length)];
 
         foreach (var player in players)
         {
