@@ -36,8 +36,13 @@ public class Runner
         switch (command)
         {
             case "wait":
+                if (!float.TryParse(words.ElementAtOrDefault(1), NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                {
+                    print("(wait SECONDS [KEY ...])");
+                    break;
+                }
                 ReadKeys(words.Skip(2), out float mx, out float my);
-                int frames = (int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) * 60f);
+                int frames = (int)Math.Round(seconds * 60f);
                 for (int i = 0; i < frames && Engine.isRunning; i++) Frame(i == 0 ? mx : 0f, i == 0 ? my : 0f);
                 break;
             case "click":
@@ -52,6 +57,7 @@ public class Runner
                 {
                     if (field == null) return;
                     field.text = string.Join(" ", words.Skip(2));
+                    field.DeactivateInputField();
                     field.onEndEdit.Invoke(field.text);
                 });
                 break;

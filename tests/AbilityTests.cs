@@ -11,7 +11,7 @@ public class AbilityTests
         (play ?? new Play().Hosted()).Lines("wait 1.2 A", "Y", $"Alpha{n}", "", "Y", "wait 0.5 S");
 
     // Opens the host's console (outside the skin zone, where Y also means view mode), teleports, closes it.
-    static Play Teleport(Play play, float x, float z) => play.Lines("Y", $"type consoleInput tp all {x} 1 {z}", "Y");
+    static Play Teleport(Play play, float x, float z) => play.Lines("Y", $"type consoleInput tp all {x} 1 {z}", "type consoleInput", "Y");
 
     static bool At(Play play, float x, float z) => Vector3.Distance(new Vector3(x, 1f, z), play.Host.transform.position) < 0.01f;
 

@@ -62,6 +62,7 @@ public class ModeTests
         Assert.Equal("VHS: 50", play.Text("moneyText"));
         Assert.True(Vector3.Distance(new Vector3(1f, 1f, 1f), play.Host.transform.position) < 1.01f);
         Assert.True(File.Exists(Path.Combine(play.folder, $"playerStats_{joined.netId}.dat")));
+        Assert.InRange(joined.lemTrueTime, 58f, 59f);
 
         var next = new Play(play.folder).Hosted();
         var loaded = next.Host.GetComponent<LemPered>();
@@ -119,7 +120,10 @@ public class ModeTests
         Assert.Equal(10, props.Count);
         Assert.All(props, p => Assert.InRange(p.transform.position.z, 30f, 40f));
 
-        play.Lines("join", "Y");
+        play.Lines("join", "join", "Y");
+        GameObject leaving = play.Scene.Players.Last();
+        NetworkServer.connections.Remove(leaving.GetComponent<NetworkIdentity>().connectionToClient.connectionId);
+        NetworkServer.Destroy(leaving);
         Random.InitState(1);
         play.Lines("type consoleInput tp all -1 1 19", "Y", "");
         var hider = play.Host.GetComponent<HideSikeManager>();

@@ -105,6 +105,9 @@ public class PlayerTests
     {
         var play = new Play().Hosted("Anna").Lines("join", "Y");
         Assert.Contains("Online players (2):\n- Anna\n- Player", play.Text("consoleOutput"));
+        GameObject panel = play.Host.GetComponent<HostConsole>().consolePanel;
+        play.Lines("", "Y");
+        Assert.True(panel.activeSelf);
 
         play.Lines("type consoleInput help", "type consoleInput tp", "type consoleInput dance");
         string output = play.Text("consoleOutput");
@@ -119,6 +122,8 @@ public class PlayerTests
         Assert.Contains("Teleported player: Anna", play.Text("consoleOutput"));
         play.Lines("type consoleInput tp nobody 1 1 1");
         Assert.Contains("Player 'nobody' not found", play.Text("consoleOutput"));
+        play.Lines("type consoleInput", "Y");
+        Assert.False(panel.activeSelf);
     }
 
     [Fact]

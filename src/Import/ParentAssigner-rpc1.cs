@@ -30,8 +30,13 @@ public class ParentAssigner : NetworkBehaviour
     {
         if (isServer)
         {
-            CmdSetParent();
+            RpcSetParent();
         }
+    }
+
+    public override void OnStartClient()
+    {
+        CmdSetParent(); // при первом включении объект ещё не заспавнен, isServer ложен
     }
 
     [ContextMenu("Set Parent Manually")]
@@ -41,7 +46,7 @@ public class ParentAssigner : NetworkBehaviour
         {
             if (isServer)
             {
-                CmdSetParent();
+                RpcSetParent();
             }
         }
         else

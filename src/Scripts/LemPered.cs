@@ -89,15 +89,15 @@ public class LemPered : NetworkBehaviour
 
     private void Update()
     {
-        if (!isLocalPlayer) return;
+        if (!isLocalPlayer && !isServer) return; // сервер ведёт таймеры каждого игрока
 
-        CheckForNearbyPlayers();
+        if (isLocalPlayer) CheckForNearbyPlayers();
 
         if (isNearbyPlayer && Input.GetKeyDown(KeyCode.E))
         {
             TryTransferLem();
         }
-        if (redOverlay != null)
+        if (redOverlay != null && isLocalPlayer)
         {
             redOverlay.gameObject.SetActive(Lem);
         }
@@ -131,7 +131,7 @@ public class LemPered : NetworkBehaviour
     [ClientRpc]
     public void RpcStartGame(float duration)
     {
-        if (!isLocalPlayer)
+        if (!isLocalPlayer && !isServer)
             return;
 
         gameTimeRemaining = duration;
@@ -257,7 +257,7 @@ public class LemPered : NetworkBehaviour
         // Удаляем спавнированный префаб
         if (spawnedPrefab != null)
         {
-            Destroy(spawnedPrefab);
+            NetworkServer.Destroy(spawnedPrefab);
             spawnedPrefab = null;
         }
     }
@@ -379,13 +379,14 @@ public class LemPered : NetworkBehaviour
     [Command]
     private void CmdTransferLem(uint senderId, uint targetId)
     {
-        NetworkIdentity senderIdentity = NetworkServer.spawned[senderId];
-        NetworkIdentity targetIdentity = NetworkServer.spawned[targetId];
+        NetworkIdentity senderIdentity = netIdentity; // передаёт только тот, кто прислал команду
+        if (!NetworkServer.spawned.TryGetValue(targetId, out NetworkIdentity targetIdentity)) return;
 
         LemPered sender = senderIdentity.GetComponent<LemPered>();
         LemPered target = targetIdentity.GetComponent<LemPered>();
 
-        if (sender != null && target != null && sender.Lem)
+        if (sender != null && target != null && sender.Lem &&
+            Array.Exists(Physics.OverlapSphere(sender.transform.position, interactionRadius), c => c.GetComponent<LemPered>() == target))
         {
             sender.Lem = false;
             target.Lem = true;
@@ -434,10 +435,10 @@ public class LemPered : NetworkBehaviour
     {
         if (spawnedPrefab != null)
         {
-            Destroy(spawnedPrefab);
+            NetworkServer.Destroy(spawnedPrefab);
         }
 
-        if (!IsGouGame)
+        if (!IsGouGame || !isServer) // маркер создаёт сервер, клиенты получают его по сети
         {
             return;
         }

@@ -18,8 +18,8 @@ public class NameTagBillboard : NetworkBehaviour
 
     private void FindLocalCamera()
     {
-        // Ищем камеру среди дочерних объектов
-        localPlayerCamera = GetComponentInChildren<Camera>();
+        // Ищем камеру среди дочерних объектов (у чужого игрока там его собственная камера)
+        localPlayerCamera = isLocalPlayer ? GetComponentInChildren<Camera>() : null;
 
         // Если камера не найдена, берём основную камеру
         if (localPlayerCamera == null)

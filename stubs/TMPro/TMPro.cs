@@ -1,5 +1,5 @@
 // Stand-in for TextMeshPro: TMP_Text (text, color, richText, preferredHeight, rectTransform), TextMeshProUGUI,
-// TextMeshPro and TMP_InputField (text, onEndEdit, ActivateInputField).
+// TextMeshPro and TMP_InputField (text, onEndEdit, focus: ActivateInputField, DeactivateInputField, isFocused).
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -32,8 +32,10 @@ namespace TMPro
         public string text = "";
         public SubmitEvent onEndEdit = new SubmitEvent();
 
-        public void ActivateInputField()
-        {
-        }
+        public bool isFocused { get; private set; }
+
+        public void ActivateInputField() => isFocused = true;
+
+        public void DeactivateInputField() => isFocused = false;
     }
 }

@@ -219,6 +219,8 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
+
+        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 
     public class Transform : Component, IEnumerable

@@ -39,6 +39,7 @@ public class HideAndSeek : NetworkBehaviour
     // Проверяем, находятся ли все игроки в триггере
     private void CheckAllPlayers()
     {
+        playersInTrigger.RemoveWhere(player => player == null); // отключившиеся игроки не выходят из триггера
         if (playersInTrigger.Count == NetworkManager.singleton.numPlayers)
         {
             TeleportPlayers();

@@ -30,7 +30,7 @@ public class HostConsole : NetworkBehaviour
 
     void Update()
     {
-        if (Input.GetKeyDown(consoleKey))
+        if (Input.GetKeyDown(consoleKey) && !consoleInput.isFocused) // в поле ввода Y — это буква команды
         {
             ToggleConsole();
         }
@@ -140,6 +140,8 @@ public class HostConsole : NetworkBehaviour
     [Command]
     void CmdStartLemGame(float duration)
     {
+        if (!isLocalPlayer) return; // команды консоли принимаются только от хоста
+
         var players = FindObjectsOfType<LemPered>();
         if (players.Length == 0) return;
 
@@ -157,8 +159,10 @@ public class HostConsole : NetworkBehaviour
     [Command]
     void CmdTeleportAll(Vector3 position)
     {
+        if (!isLocalPlayer) return;
+
         var players = GameObject.FindObjectsOfType<NetworkIdentity>()
-            .Where(n => n.isClient)
+            .Where(n => n.isClient && n.GetComponent<HostConsole>() != null)
             .ToList();
 
         foreach (var player in players)
@@ -172,6 +176,8 @@ public class HostConsole : NetworkBehaviour
     [Command]
     void CmdTeleportPlayer(string playerName, Vector3 position)
     {
+        if (!isLocalPlayer) return;
+
         var players = GameObject.FindObjectsOfType<PlayerNameDisplay>()
             .Where(p => p.playerName.ToLower().Contains(playerName.ToLower()))
             .ToList();

@@ -167,6 +167,7 @@ public class PlayerStats : NetworkBehaviour
         TargetShowDamageEffects(connectionToClient);
         if (health <= 0f)
         {
+            health = maxHealth; // сервер тоже восстанавливает здоровье, не только клиенты
             RpcRespawnPlayer();
         }
     }
@@ -185,7 +186,10 @@ public class PlayerStats : NetworkBehaviour
     [ClientRpc]
     private void RpcUpdateHealthUI(float currentHealth)
     {
-        healthSlider.value = currentHealth;
+        if (isLocalPlayer)
+        {
+            healthSlider.value = currentHealth;
+        }
     }
 
     [TargetRpc]

@@ -125,6 +125,7 @@ public class PlayerController : NetworkBehaviour
     public override void OnStartClient()
     {
         base.OnStartClient();
+        rb = GetComponent<Rigidbody>(); // нужен и на чужих копиях для SetMovement
 
         if (!isLocalPlayer)
         {
@@ -252,7 +253,7 @@ public class PlayerController : NetworkBehaviour
             playerStats.StopStaminaRestore(); // Останавливаем восстановление выносливости во время бега
         }
         
-        if (Input.GetKeyUp(runKey) || playerStats.stamina <= 0)
+        if ((Input.GetKeyUp(runKey) || playerStats.stamina <= 0) && !IsInvoking("StartStaminaRestore"))
         {
             isRunning = false; // Останавливаем бег
             // Задержка перед восстановлением выносливости
