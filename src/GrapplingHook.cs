@@ -49,6 +49,7 @@ public class GrapplingHook : NetworkBehaviour
 
     void Update()
     {
+        if (!isLocalPlayer && isHooked) UpdateLineRenderer(); // у других игроков линия следует за ними
         if (!isLocalPlayer || !isInitialized) return;
 
         // Обновление таймера перезарядки
@@ -203,9 +204,29 @@ public class GrapplingHook : NetworkBehaviour
             lineRenderer.enabled = false;
         }
         cooldownTimer = cooldownTime;
+        CmdReleaseHook();
 
         // Восстановление физики через RestoreRigidbodyState
         RestoreRigidbodyState();
+    }
+
+    [Command]
+    private void CmdReleaseHook()
+    {
+        RpcReleaseHook();
+    }
+
+    [ClientRpc]
+    private void RpcReleaseHook()
+    {
+        if (!isLocalPlayer) // Только для других игроков
+        {
+            isHooked = false;
+            if (lineRenderer != null)
+            {
+                lineRenderer.enabled = false;
+            }
+        }
     }
 
     // Аварийное восстановление при отключении персонажа

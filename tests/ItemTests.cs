@@ -48,6 +48,9 @@ public class ItemTests
         Assert.True(box.transform.localRotation * Vector3.forward == Vector3.right);
         Assert.True(box.GetComponent<Rigidbody>().isKinematic);
         Assert.False(box.GetComponent<Collider>().enabled);
+        play.Lines("join", "");
+        Assert.Equal("Slot", box.transform.parent.name);
+        Assert.True(box.GetComponent<Rigidbody>().isKinematic);
 
         play.Lines("wait 0.5", "C");
         Transform camera = play.Host.GetComponent<PickUpSystem>().playerCamera.transform;
@@ -88,8 +91,11 @@ public class ItemTests
 
         play.Lines("wait 3");
         Assert.Equal(6, panel.childCount);
-        play.Lines("C");
+        play.Lines("Mouse0", "wait 0.4");
+        Assert.Equal(5, panel.childCount);
+        play.Lines("Mouse0", "Mouse0 C", "wait 0.6 Mouse0");
         Assert.Equal(0, panel.childCount);
+        Assert.False(play.Printed("NullReferenceException"));
     }
 
     [Fact]

@@ -23,9 +23,9 @@ public class PickUpSystem : NetworkBehaviour
 
     private void Start()
     {
-        if (isServer)
+        if (isServer && NetworkManager.singleton.numPlayers == 1)
         {
-            // Сбрасываем предметы при запуске
+            // Сбрасываем предметы при запуске (не при входе следующих игроков: их предметы в руках)
             ResetAllPickups();
         }
 

@@ -101,7 +101,14 @@ public class InvisibilityPush : NetworkBehaviour
                 Vector3 dir = (obj.transform.position - transform.position).normalized;
                 Vector3 force = new Vector3(dir.x, upwardForce, dir.z) * pushForce;
 
-                TargetApplyForce(ni.connectionToClient, obj.gameObject, force);
+                if (ni.connectionToClient != null)
+                {
+                    TargetApplyForce(ni.connectionToClient, obj.gameObject, force);
+                }
+                else
+                {
+                    rb.AddForce(force, ForceMode.Impulse); // ничей объект двигает сам сервер
+                }
                 log.Append($"- {obj.name}: {force}\n");
             }
         }

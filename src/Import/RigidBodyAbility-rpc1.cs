@@ -68,6 +68,7 @@ public class DisableRigidbodyAbility : NetworkBehaviour
             cooldownTimer -= Time.deltaTime;
             if (cooldownTimer <= 0f)
             {
+                cooldownTimer = 0f;
                 isOnCooldown = false;
             }
         }
@@ -124,6 +125,8 @@ public class DisableRigidbodyAbility : NetworkBehaviour
 
     IEnumerator DisableRigidbodyForDuration(Rigidbody rb)
     {
+        if (rb.isKinematic && !rb.useGravity) yield break; // уже заморожен: прежняя заморозка сама вернёт состояние
+
         bool wasKinematic = rb.isKinematic;
         bool useGravity = rb.useGravity;
 

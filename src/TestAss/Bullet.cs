@@ -34,6 +34,7 @@ public class RayShooter : NetworkBehaviour
 
     private Transform bulletPanel;          // Панель для патронов
     private List<GameObject> spawnedBullets = new List<GameObject>(); // Список созданных патронов
+    private Coroutine fadeCoroutine;
 
     void Start()
     {
@@ -63,6 +64,7 @@ public class RayShooter : NetworkBehaviour
 
         ownerPickUpSystem = pickUpSystem;
         playerCamera = ownerPickUpSystem.playerCamera;
+        if (pickUpSystem.isLocalPlayer) UpdateBulletDisplay();
         Debug.Log("Оружие подобрано игроком!");
     }
 
@@ -122,7 +124,7 @@ public class RayShooter : NetworkBehaviour
     {
         isShooting = true;
 
-        while (currentAmmo > 0 && Input.GetMouseButton(0))
+        while (currentAmmo > 0 && Input.GetMouseButton(0) && ownerPickUpSystem != null)
         {
             ShootRay();
             currentAmmo--;
@@ -135,7 +137,7 @@ public class RayShooter : NetworkBehaviour
 
         isShooting = false;
 
-        if (currentAmmo <= 0)
+        if (currentAmmo <= 0 && !isReloading)
         {
             StartCoroutine(Reload());
         }
@@ -206,7 +208,8 @@ public class RayShooter : NetworkBehaviour
         lineRenderer.SetPosition(1, end);
         lineRenderer.enabled = true;
 
-        StartCoroutine(FadeOutLine());
+        if (fadeCoroutine != null) StopCoroutine(fadeCoroutine);
+        fadeCoroutine = StartCoroutine(FadeOutLine());
     }
 
     private IEnumerator FadeOutLine()

@@ -22,6 +22,7 @@ public class Price : NetworkBehaviour
         if (priceText != null)
         {
             priceText.text = MoneyPrice.ToString() + " VHS";
+            priceText.gameObject.SetActive(isActive); // вошедший позже клиент не получал RpcDeactivate
         }
     }
 

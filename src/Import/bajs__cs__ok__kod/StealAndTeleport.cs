@@ -24,7 +24,7 @@ public class StealAndTeleport : NetworkBehaviour
 
     void Start()
     {
-        if (!isLocalPlayer) return;
+        if (!isLocalPlayer && !isServer) return; // серверу они нужны для CmdTryTeleport
         
         // First try to get component on the player object
         playerStats = playerObject.GetComponentInParent<PlayerStats>();

@@ -111,7 +111,7 @@ public class JumpPad : NetworkBehaviour
 
         isDestroying = true; // Устанавливаем флаг, чтобы скрипт больше не реагировал
 
-        CmdPlayAbilitySound(); // Отправляем команду серверу для проигрывания звука на всех клиентах
+        RpcPlayAbilitySound(); // Сервер сам проигрывает звук на всех клиентах: команду у чужого объекта он не примет
 
         yield return new WaitForSeconds(1f);
 

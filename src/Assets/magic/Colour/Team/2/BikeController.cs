@@ -98,7 +98,7 @@ public class BikeController : NetworkBehaviour
 
         bikeRigidbody.AddForce(velocityChange, ForceMode.VelocityChange);
 
-        float rotation = turnInput * rotationSpeed * Time.fixedDeltaTime;
+        float rotation = turnInput * rotationSpeed * Time.deltaTime;
         Quaternion deltaRotation = Quaternion.Euler(0, rotation, 0);
         bikeRigidbody.MoveRotation(bikeRigidbody.rotation * deltaRotation);
     }
@@ -125,7 +125,7 @@ public class BikeController : NetworkBehaviour
                 animator.SetBool("isIdle", !isMoving);
             }
 
-            RpcParentPlayer(newPlayer.gameObject);
+            if (isServer) RpcParentPlayer(newPlayer.gameObject);
         }
 
         if (oldPlayer != null)
@@ -139,7 +139,7 @@ public class BikeController : NetworkBehaviour
                 animator.SetBool("isIdle", true);
             }
 
-            RpcUnparentPlayer(oldPlayer.gameObject);
+            if (isServer) RpcUnparentPlayer(oldPlayer.gameObject);
         }
     }
 
