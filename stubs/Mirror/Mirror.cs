@@ -114,6 +114,10 @@ namespace Mirror
         {
         }
 
+        public virtual void OnStopServer()
+        {
+        }
+
         public virtual void OnStopClient()
         {
         }
@@ -300,6 +304,7 @@ namespace Mirror
         internal static void Unspawn(NetworkIdentity identity)
         {
             if (!spawned.Remove(identity.netId)) return;
+            foreach (NetworkBehaviour b in identity.Behaviours) Engine.Run(b.OnStopServer);
             foreach (NetworkBehaviour b in identity.Behaviours) Engine.Run(b.OnStopClient);
         }
 

@@ -113,7 +113,12 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        public AudioClip clip;
         public float time;
+
+        public void Play()
+        {
+        }
 
         public void PlayOneShot(AudioClip clip)
         {

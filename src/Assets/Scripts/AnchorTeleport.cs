@@ -133,6 +133,14 @@ public class AnchorTeleport : NetworkBehaviour
         hasAnchor = true;
     }
 
+    public override void OnStopServer()
+    {
+        if (currentAnchor != null)
+        {
+            NetworkServer.Destroy(currentAnchor);
+        }
+    }
+
     public override void OnStopClient()
     {
         if (isLocalPlayer && currentAnchor != null)

@@ -136,9 +136,9 @@ public class PlayerJumpPad : NetworkBehaviour
 
             // Воспроизводим выбранный звук
             float startTime = Mathf.Min(0.5f, randomAbilityClip.length - 0.1f); // Смещение 0.5 секунды или на 0.1 меньше длины звука, если он короче 0.6
+            audioSource.clip = randomAbilityClip;
             audioSource.time = startTime; // Устанавливаем время начала воспроизведения
-            audioSource.PlayOneShot(randomAbilityClip);
-            audioSource.time = 0; // Сбрасываем время воспроизведения
+            audioSource.Play();
         }
     }
 
