@@ -58,14 +58,14 @@ public class HideAndSeek : NetworkBehaviour
         foreach (NetworkIdentity playerIdentity in playersList)
         {
             // Находим компоненты игроков
-            HideSikeManager playerController = playerIdentity.GetComponent<HideSikeManager>();
-            if (playerController != null)
+            HideSikeManager manager = playerIdentity.GetComponent<HideSikeManager>();
+            if (manager != null)
             {
                 // Игрок начал игру
-                playerController.GameStart = true;
+                manager.GameStart = true;
 
                 // Устанавливаем роль игроку (выбранный становится ищущим)
-                playerController.seek = playerIdentity == seeker;
+                manager.seek = playerIdentity == seeker;
             }
 
             // Случайная точка для спавна в зависимости от роли
@@ -74,7 +74,7 @@ public class HideAndSeek : NetworkBehaviour
             randomPosition.y = playerIdentity == seeker ? seekersSpawnPoint.position.y : hidersSpawnPoint.position.y; // Высота фиксирована от точки спавна
 
             // Телепортируем игрока
-            CmdTeleportPlayer(playerIdentity.gameObject, randomPosition);
+            TeleportPlayer(playerIdentity.gameObject, randomPosition);
         }
 
         // Сбрасываем список после телепортации
@@ -83,7 +83,7 @@ public class HideAndSeek : NetworkBehaviour
 
     // Метод для телепортации игроков, выполняется только на сервере
     [Server]
-    private void CmdTeleportPlayer(GameObject playerObj, Vector3 position)
+    private void TeleportPlayer(GameObject playerObj, Vector3 position)
     {
         // Устанавливаем новую позицию игрока на сервере
         playerObj.transform.position = position;

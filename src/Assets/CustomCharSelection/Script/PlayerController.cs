@@ -114,7 +114,7 @@ public class PlayerController : NetworkBehaviour
         HideSikeManager manager = GetComponent<HideSikeManager>();
         if (manager.GameStart && !manager.seek)
         {
-            HandleCameraRotation2();
+            HandleHiderCameraRotation();
         }
         else
         {
@@ -209,7 +209,7 @@ public class PlayerController : NetworkBehaviour
     }
 
     // Обработка вращения камеры
-    void HandleCameraRotation2()
+    void HandleHiderCameraRotation()
     {
         if (!cursorLocked)
         {
