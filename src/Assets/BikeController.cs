@@ -178,7 +178,7 @@ public class BikeController : NetworkBehaviour
     }
 
     [Server]    //Вызвается только на сервере
-    public void MountPlayer(NetworkIdentity playerIdentity) //Вызывается при NetworkPlayerController.CmdToggleBike()
+    public void MountPlayer(NetworkIdentity playerIdentity) //Вызывается при BikeInteraction.CmdInteractWithBike()
     {
         isPlayerOnBike = true;
         playerOnBike = playerIdentity;
@@ -193,7 +193,7 @@ public class BikeController : NetworkBehaviour
     }
 
     [Server]
-    public void DismountPlayer()    //Вызывается при NetworkPlayerController.CmdToggleBike()
+    public void DismountPlayer()    //Вызывается при BikeInteraction.CmdInteractWithBike()
     {
         if (playerOnBike != null)
         {
