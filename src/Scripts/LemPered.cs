@@ -449,10 +449,7 @@ public class LemPered : NetworkBehaviour
             spawnedPrefab = Instantiate(prefabToSpawn, spawnPoint.position, spawnPoint.rotation);
             spawnedPrefab.transform.SetParent(spawnPoint);
 
-            if (isServer)
-            {
-                NetworkServer.Spawn(spawnedPrefab);
-            }
+            NetworkServer.Spawn(spawnedPrefab);
         }
     }
 
